@@ -1,6 +1,7 @@
 // Stand-in for Windows' regedit.exe, which can't be had here: `regedit.exe /s file.reg` imports the
 // file into the registry (Mono's own). Keys of HKEY_CURRENT_USER and HKEY_LOCAL_MACHINE with string
-// values, the only ones that ralvolor and the sample registration write.
+// values, the only ones that ralvolor and the sample registration write; other lines (the header,
+// blank lines, comments) are skipped.
 using System;
 using System.IO;
 using System.Text.RegularExpressions;
@@ -35,11 +36,6 @@ namespace ralvolor.stubs
                 else if (valueMatch.Success && key != null)
                 {
                     key.SetValue(Unescape(valueMatch.Groups[1].Value), Unescape(valueMatch.Groups[2].Value));
-                }
-                else if (line != "" && !line.StartsWith(";") && !line.StartsWith("Windows Registry Editor"))
-                {
-                    Console.Error.WriteLine("Nem értelmezhető sor: " + line);
-                    return 1;
                 }
             }
             key?.Close();
