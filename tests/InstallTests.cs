@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
@@ -75,6 +76,21 @@ namespace ralvolor.Tests
             Assert.Equal(3, exitCode);
             Assert.Contains("NEM Sikerült megtalálni a programpéldányt a megadott VTK:  9999999999 alapján.", output);
             Assert.Null(ralvolor.RegistryValue(PrinterMappings, "numClasses"));
+        }
+
+        [Fact]
+        public void FailedInstallerEndsWithExitCode2()
+        {
+            var ralvolor = WithSampleClients();
+            string installerPath = Path.Combine(ralvolor.Dir, "pdfcreator.exe");
+            File.WriteAllText(installerPath, "#!/bin/sh\nexit 4\n");
+            Process.Start("chmod", "+x " + installerPath).WaitForExit();
+
+            int exitCode = ralvolor.Run("vtk=1234567890 product=sz7", out string output);
+
+            Assert.Equal(2, exitCode);
+            Assert.Contains("A PDFcreator telepítő hibát észlelet és a következő hibakóddal lépett ki: 4", output);
+            Assert.Contains("A PDFcreator telepítési útvonala nem található a registryben. A telepítés nem folytatható.", output);
         }
 
         [Fact]

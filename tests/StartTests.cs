@@ -22,6 +22,9 @@ namespace ralvolor.Tests
         public void FirstRunWritesDefaultsAndStopsAtBadProduct()
         {
             var ralvolor = new Ralvolor();
+            // Mono has no system folder, so the server settings (szssrv.xml) are looked for in the working folder.
+            File.WriteAllText(Path.Combine(ralvolor.Dir, "szssrv.xml"), "<serverparams><szssrv archivehome=\"arch\" dbhome=\"db\" /><databases><szerviz7 dbstartcheck=\"0\" /></databases></serverparams>");
+            Directory.CreateDirectory(Path.Combine(ralvolor.Dir, "arch"));
 
             int exitCode = ralvolor.Run("product=xx", out string output);
 
@@ -29,6 +32,7 @@ namespace ralvolor.Tests
             Assert.Contains("Operációs renszer: ", output);
             Assert.Contains("Hibás a megadott PRODUCT paraméter: xx. A telepítés nem folytatható.", output);
             Assert.Equal(new[] { "vtk=1111111111", "product=xx", @"szpath=c:\emailszamla\" }, File.ReadAllLines(ralvolor.CfgPath));
+            Assert.Contains("dbstartcheck=\"1111111111\"", File.ReadAllText(Path.Combine(ralvolor.Dir, "arch", "szssrv.xml")));
         }
 
         [Fact]

@@ -163,7 +163,13 @@ namespace ralvolor
             }
 
 
-            TeldevikEnviroment.PdfCreatorInstallPath = TeldevikEnviroment.baseKeyHKLM.OpenSubKey(TeldevikEnviroment.pdfCreatorRegKey).GetValue("ApplicationPath") as String;
+            TeldevikEnviroment.PdfCreatorInstallPath = TeldevikEnviroment.baseKeyHKLM.OpenSubKey(TeldevikEnviroment.pdfCreatorRegKey)?.GetValue("ApplicationPath") as String;
+            if (TeldevikEnviroment.PdfCreatorInstallPath == null)
+            {
+                TeldevikLogger.writeLog(LogEnum.HIBA, "A PDFcreator telepítési útvonala nem található a registryben. A telepítés nem folytatható.");
+                Console.WriteLine("A PDFcreator telepítési útvonala nem található a registryben. A telepítés nem folytatható.");
+                Environment.Exit((int)ExitCodes.PDFCREATOR_INSTALLATION_FAILED);
+            }
 
             if (!enviroment.IsPDFcreatorInstalled)
             {

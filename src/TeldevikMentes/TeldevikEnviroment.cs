@@ -91,13 +91,10 @@ namespace ralvolor
 
             osName = GetOSName();
 
-            possibelSysFiles = new List<string>() { sysPath + "\\szsbasecenter.dll", sysPath + "\\sz7jobs.dll", sysPath + "\\libcurl.dll", sysPath + "\\libcrypto-1_1.dll", sysPath + "\\libssl-1_1.dll", sysPath + "\\navia.dll", sysPath + "\\atikb32.dll", sysPath + "\\szdblog", sysPath + "\\szdbsrv.exe", "$dummyXmlPath", sysPath + "\\szgtw.exe", sysPath + "\\szgtw.xml", sysPath + "\\szwebsrv.exe", sysPath + "\\szwebsrv.xml" };
-            sysFilesToCompress = checkAvailableFiles(possibelSysFiles);
-
             szssrvXmlName = "szssrv.xml";
             szssrvXmlPath = Path.Combine(sysPath, szssrvXmlName);
 
-            if (Directory.Exists(szssrvXmlPath))
+            if (File.Exists(szssrvXmlPath))
             {
                 szssrvXmlDoc = new XmlDocument();
                 szssrvXmlDoc.Load(szssrvXmlPath);
@@ -118,6 +115,9 @@ namespace ralvolor
 
                 SzssrvXmlDoc.Save(dummyXmlPath);
             }
+
+            possibelSysFiles = new List<string>() { sysPath + "\\szsbasecenter.dll", sysPath + "\\sz7jobs.dll", sysPath + "\\libcurl.dll", sysPath + "\\libcrypto-1_1.dll", sysPath + "\\libssl-1_1.dll", sysPath + "\\navia.dll", sysPath + "\\atikb32.dll", sysPath + "\\szdblog", sysPath + "\\szdbsrv.exe", dummyXmlPath, sysPath + "\\szgtw.exe", sysPath + "\\szgtw.xml", sysPath + "\\szwebsrv.exe", sysPath + "\\szwebsrv.xml" };
+            sysFilesToCompress = checkAvailableFiles(possibelSysFiles);
 
             isPDFcreatorInstalled = IsSoftwareInstalled("PDFCreator", null);
         }

@@ -127,7 +127,7 @@ namespace ralvolor
             var assembly_exe_location = System.Reflection.Assembly.GetExecutingAssembly().Location;
             var currAppVersion = new Version(System.Diagnostics.FileVersionInfo.GetVersionInfo(assembly_exe_location).FileVersion);
             var client = new WebClient();
-            var latestApp_Version = new Version(client.DownloadString("http://downloads.example/userfiles/file/wmf/szsmentes/TeldevikMentes.ver"));
+            var latestApp_Version = new Version(client.DownloadString("https://downloads.example/userfiles/file/wmf/szsmentes/TeldevikMentes.ver"));
             TeldevikLogger.writeLog(LogEnum.INFO, "---------------TeldevikMentes Updater indul-------------------");
 
             TeldevikLogger.writeLog(LogEnum.INFO, "Verziók vizsgálata");
@@ -149,7 +149,7 @@ namespace ralvolor
                 {
 
                     TeldevikLogger.writeLog(LogEnum.INFO, "Legújabb verzió letöltése");
-                    client.DownloadFile(@"http://downloads.example/userfiles/file/wmf/szsmentes/TeldevikMentes.exe", @".\SzsMentes.new");
+                    client.DownloadFile(@"https://downloads.example/userfiles/file/wmf/szsmentes/TeldevikMentes.exe", Path.ChangeExtension(assembly_exe_location, ".new"));
                     string exe_file_name = System.IO.Path.GetFileName(assembly_exe_location);
                     string update_batchfile_path_wiothoutext = System.IO.Path.Combine(Path.GetDirectoryName(assembly_exe_location), Path.GetFileNameWithoutExtension(assembly_exe_location));
                     System.Console.WriteLine("A program frissítése szükséges. A program automatikusan bezárul a frissítés alatt...");
