@@ -132,7 +132,7 @@ namespace ralvolor
             {
                 TeldevikLogger.writeLog(LogEnum.HIBA, "nem lehetett kiolvasni és beállítani a numberOfConversionProfiles értékét");
                 Console.WriteLine("Error: " + nRefExc.Message);
-                Environment.Exit(7);
+                Environment.Exit((int)ExitCodes.DETECT_NUMBER_OF_CONVERSIONPROFILES_FAILED);
 
             }
 
@@ -447,7 +447,7 @@ namespace ralvolor
                 Console.WriteLine("Conversion Profile létrehozása sikeretelen : " + TeldevikEnviroment.ConversionProfileName);
                 TeldevikLogger.writeLog(LogEnum.HIBA, "Conversionprofile létrehozása sikeretelen: " + TeldevikEnviroment.ConversionProfileName);
                 TeldevikLogger.writeLog(LogEnum.HIBA, $"A hiba részletei: {e}");
-                Environment.Exit(6); 
+                Environment.Exit((int)ExitCodes.CONVERSIONPROFILE_CREATION_FAILED);
             }
         }
 
@@ -488,7 +488,7 @@ namespace ralvolor
             {
                 Console.WriteLine("Printermappnig létrehozása sikertelen");
                 TeldevikLogger.writeLog(LogEnum.INFO, $"Printermappnig létrehozása sikertelen: {e}");
-                Environment.Exit(5);
+                Environment.Exit((int)ExitCodes.PRINTERMAPPING_CREATION_FAILED);
 
             }
         }

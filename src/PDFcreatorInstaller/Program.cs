@@ -68,7 +68,7 @@ namespace ralvolor
                 default:
                     TeldevikLogger.writeLog(LogEnum.HIBA, "Hibás a megadott PRODUCT paraméter: " + settings["product"] + ". A telepítés nem folytatható.");
                     Console.WriteLine("Hibás a megadott PRODUCT paraméter: " + settings["product"] + ". A telepítés nem folytatható.");
-                    Environment.Exit(1);
+                    Environment.Exit((int)ExitCodes.INVALID_PRODUCT_PARAMETER);
                     break;
             }
 
@@ -210,7 +210,7 @@ namespace ralvolor
             {
                 Console.WriteLine("NEM Sikerült megtalálni a programpéldányt a megadott VTK:  " + settings["vtk"] + " alapján. A telepítés nem folytatható.");
                 TeldevikLogger.writeLog(LogEnum.INFO, "NEM Sikerült megtalálni a programpéldányt a megadott VTK:  " + settings["vtk"] + " alapján. A telepítés nem folytatható.");
-                Environment.Exit(3);
+                Environment.Exit((int)ExitCodes.SZ7CLINET_NOT_INSTALLED);
             }
             TeldevikLogger.writeLog(LogEnum.INFO, "---------- TeldevikPDFcreator installer befejeződdött. ----------");
             Console.WriteLine();
