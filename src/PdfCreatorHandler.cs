@@ -68,19 +68,19 @@ namespace ralvolor
         /// <returns>true - voltak a regisztriben a mappingel datok már, false - nem voltak</returns>
         public static bool createVirtualPrinterMapping(string name)
         {
-            TeldevikEnviroment.ConversationProfilesPcs = getNumberOfConversionProfiles();
+            TeldevikEnviroment.ConversionProfilesPcs = getNumberOfConversionProfiles();
             TeldevikEnviroment.VirtualPrintersMappingsPcs = getNumberOfPrintermappings();
 
             TeldevikLogger.writeLog(LogEnum.INFO, "VirutalPrinter mapping vizsgálata.");
             Console.WriteLine("VirutalPrinter mapping vizsgálata.");
 
             var status = false;
-            using (RegistryKey registryPrinterMappngs = TeldevikEnviroment.findSubkeyByAttributeValue(TeldevikEnviroment.baseKeyHKCU.OpenSubKey(TeldevikEnviroment.PdfCreatorPrinterMappingsRegKey), "PrinterName", name))
+            using (RegistryKey registryPrinterMapping = TeldevikEnviroment.findSubkeyByAttributeValue(TeldevikEnviroment.baseKeyHKCU.OpenSubKey(TeldevikEnviroment.PdfCreatorPrinterMappingsRegKey), "PrinterName", name))
             {
-                if (registryPrinterMappngs != null)
+                if (registryPrinterMapping != null)
                 {
-                    TeldevikEnviroment.conversionProfileUUID = registryPrinterMappngs.GetValue("ProfileGuid") as string;
-                    getConversinProfileNameByUUID(TeldevikEnviroment.conversionProfileUUID);
+                    TeldevikEnviroment.ConversionProfileUUID = registryPrinterMapping.GetValue("ProfileGuid") as string;
+                    getConversionProfileNameByUUID(TeldevikEnviroment.ConversionProfileUUID);
                     status = true;
                 }
                 else
@@ -93,20 +93,20 @@ namespace ralvolor
             return status;
         }
 
-        public static bool getConversinProfileNameByUUID(String uuid)
+        public static bool getConversionProfileNameByUUID(String uuid)
         {
             TeldevikLogger.writeLog(LogEnum.INFO, "Conversion profil keresése UUDI: " + uuid + "  alapján.");
             Console.WriteLine("Conversion profil keresése UUDI: " + uuid + "  alapján.");
 
             var status = false;
 
-            using (RegistryKey registryConversionProfiles = TeldevikEnviroment.findSubkeyByAttributeValue(TeldevikEnviroment.baseKeyHKCU.OpenSubKey(TeldevikEnviroment.PdfCreatorConversionProfilesRegKey), "Guid", uuid))
+            using (RegistryKey registryConversionProfile = TeldevikEnviroment.findSubkeyByAttributeValue(TeldevikEnviroment.baseKeyHKCU.OpenSubKey(TeldevikEnviroment.PdfCreatorConversionProfilesRegKey), "Guid", uuid))
             {
-                if (registryConversionProfiles != null)
+                if (registryConversionProfile != null)
                 {
-                    TeldevikEnviroment.ConversionProfileName = registryConversionProfiles.GetValue("Name") as string;
-                    TeldevikLogger.writeLog(LogEnum.INFO, "A virtuális nyomtató össze van kötve a követező profillal. " + TeldevikEnviroment.ConversionProfileName + " : " + TeldevikEnviroment.conversionProfileUUID);
-                    Console.WriteLine("A virtuális nyomtató össze van kötve a követező profillal. " + TeldevikEnviroment.ConversionProfileName + " : " + TeldevikEnviroment.conversionProfileUUID);
+                    TeldevikEnviroment.ConversionProfileName = registryConversionProfile.GetValue("Name") as string;
+                    TeldevikLogger.writeLog(LogEnum.INFO, "A virtuális nyomtató össze van kötve a követező profillal. " + TeldevikEnviroment.ConversionProfileName + " : " + TeldevikEnviroment.ConversionProfileUUID);
+                    Console.WriteLine("A virtuális nyomtató össze van kötve a követező profillal. " + TeldevikEnviroment.ConversionProfileName + " : " + TeldevikEnviroment.ConversionProfileUUID);
                     status = true;
                 }
             }
@@ -157,19 +157,19 @@ namespace ralvolor
             TeldevikEnviroment.ConversionProfileName = TeldevikEnviroment.PdfCreatorPrinterName;
             Console.WriteLine("Conversion Profile létrehozása");
             TeldevikLogger.writeLog(LogEnum.INFO, "Conversionprofile létrehozása létrehozása");
-            if (TeldevikEnviroment.conversionProfileUUID == null)
+            if (TeldevikEnviroment.ConversionProfileUUID == null)
             {
-                TeldevikEnviroment.conversionProfileUUID = Guid.NewGuid().ToString();
+                TeldevikEnviroment.ConversionProfileUUID = Guid.NewGuid().ToString();
             }
             String conversionProfileNumberStr = getNumberOfConversionProfiles();
             TeldevikLogger.writeLog(LogEnum.INFO, "conversionProfileNumber értéke: " + conversionProfileNumberStr);
-            String strI = (Int32.Parse(conversionProfileNumberStr) + 1).ToString();
+            String conversionProfileNumberIncremented = (Int32.Parse(conversionProfileNumberStr) + 1).ToString();
             String content = @"Windows Registry Editor Version 5.00
 
             [HKEY_CURRENT_USER\SOFTWARE\pdfforge\PDFCreator\Settings\ConversionProfiles\"+conversionProfileNumberStr+@"]
             ""AuthorTemplate""=""<PrintJobAuthor>""
             ""FileNameTemplate""=""<Title>""
-            ""Guid""=""" + TeldevikEnviroment.conversionProfileUUID + @"""
+            ""Guid""=""" + TeldevikEnviroment.ConversionProfileUUID + @"""
             ""KeywordTemplate""=""""
             ""Name""=""" + TeldevikEnviroment.ConversionProfileName + @"""
             ""OutputFormat""=""Pdf""
@@ -425,7 +425,7 @@ namespace ralvolor
 
             try
             {
-                setNumberOfConversionProfiles(strI);
+                setNumberOfConversionProfiles(conversionProfileNumberIncremented);
 
                 String regkey = String.Format("{0}.reg", Guid.NewGuid());
                 File.WriteAllText(regkey, content);
@@ -471,7 +471,7 @@ namespace ralvolor
                 if (regKey != null)
                 {
                     regKey.SetValue("PrinterName", printerName, RegistryValueKind.String);
-                    regKey.SetValue("ProfileGuid", TeldevikEnviroment.conversionProfileUUID, RegistryValueKind.String);
+                    regKey.SetValue("ProfileGuid", TeldevikEnviroment.ConversionProfileUUID, RegistryValueKind.String);
                     regKey.Close();
                 }
                 setNumberOfPrintermappings(numberIncremented);

@@ -14,7 +14,7 @@ namespace ralvolor
     {
         private readonly bool is64bit;
         private string sysPath;
-        private readonly List<string> possibelSysFiles;
+        private readonly List<string> possibleSysFiles;
         private List<string> sysFilesToCompress;
         private readonly string uri7zip = "http://downloads.example/userfiles/file/wmf/7zr.exe";
         private readonly string uriPDFcreator4 = "http://downloads.example/userfiles/file/wmf/pdfszamla/PDFCreator4Setup.exe";
@@ -43,8 +43,8 @@ namespace ralvolor
         private static readonly string pdfCreatorPrinterMappingsRegKey = "SOFTWARE\\pdfforge\\PDFCreator\\Settings\\ApplicationSettings\\PrinterMappings";
         private static string virtualPrintersMappingsPcs;
         private static readonly string pdfCreatorConversionProfilesRegKey = "SOFTWARE\\pdfforge\\PDFCreator\\Settings\\ConversionProfiles";
-        private static string conversationProfilesPcs;
-        private static string conversionPrifileUUID;
+        private static string conversionProfilesPcs;
+        private static string conversionProfileUUID;
         private static string conversionProfileName;
         private static string conversionProfilePdfExportPath;
         private static string pdfCreatorInstallPath;
@@ -116,8 +116,8 @@ namespace ralvolor
                 SzssrvXmlDoc.Save(dummyXmlPath);
             }
 
-            possibelSysFiles = new List<string>() { sysPath + "\\szsbasecenter.dll", sysPath + "\\sz7jobs.dll", sysPath + "\\libcurl.dll", sysPath + "\\libcrypto-1_1.dll", sysPath + "\\libssl-1_1.dll", sysPath + "\\navia.dll", sysPath + "\\atikb32.dll", sysPath + "\\szdblog", sysPath + "\\szdbsrv.exe", dummyXmlPath, sysPath + "\\szgtw.exe", sysPath + "\\szgtw.xml", sysPath + "\\szwebsrv.exe", sysPath + "\\szwebsrv.xml" };
-            sysFilesToCompress = checkAvailableFiles(possibelSysFiles);
+            possibleSysFiles = new List<string>() { sysPath + "\\szsbasecenter.dll", sysPath + "\\sz7jobs.dll", sysPath + "\\libcurl.dll", sysPath + "\\libcrypto-1_1.dll", sysPath + "\\libssl-1_1.dll", sysPath + "\\navia.dll", sysPath + "\\atikb32.dll", sysPath + "\\szdblog", sysPath + "\\szdbsrv.exe", dummyXmlPath, sysPath + "\\szgtw.exe", sysPath + "\\szgtw.xml", sysPath + "\\szwebsrv.exe", sysPath + "\\szwebsrv.xml" };
+            sysFilesToCompress = checkAvailableFiles(possibleSysFiles);
 
             isPDFcreatorInstalled = IsSoftwareInstalled("PDFCreator", null);
         }
@@ -139,15 +139,15 @@ namespace ralvolor
         /// <returns>Visszaadja, hogy mely fájlok szerepelnek a program tömörítésének szekvenciáiban</returns>
         private List<string> checkAvailableFiles(List<string> filesWithPathArray)
         {
-            List<string> nonNullFilesToReturn = new List<string>();
+            List<string> availableFiles = new List<string>();
             foreach (var file in filesWithPathArray)
             {
                 if (File.Exists(file))
                 {
-                    nonNullFilesToReturn.Add(file);
+                    availableFiles.Add(file);
                 }
             }
-            return nonNullFilesToReturn;
+            return availableFiles;
         }
 
         public XmlNodeList DbServiceNodes
@@ -224,10 +224,10 @@ namespace ralvolor
             set { productType = value; }
         }
 
-        public static string ConversationProfilesPcs
+        public static string ConversionProfilesPcs
         {
-            get { return conversationProfilesPcs; }
-            set { conversationProfilesPcs = value; }
+            get { return conversionProfilesPcs; }
+            set { conversionProfilesPcs = value; }
         }
 
         public static string PdfCreatorPrintersRegKey
@@ -255,10 +255,10 @@ namespace ralvolor
             set { virtualPrintersMappingsPcs = value; }
         }
 
-        public static string conversionProfileUUID
+        public static string ConversionProfileUUID
         {
-            get { return conversionPrifileUUID; }
-            set { conversionPrifileUUID = value; }
+            get { return conversionProfileUUID; }
+            set { conversionProfileUUID = value; }
         }
 
         public static string ConversionProfileName
@@ -279,15 +279,15 @@ namespace ralvolor
         }
         private void ExportKey(string RegKey, string SavePath)
         {
-            string cmd1 = "\"" + SavePath + "\"",
-            cmd2 = "\"" + RegKey + "\"";
+            string quotedSavePath = "\"" + SavePath + "\"",
+            quotedRegKey = "\"" + RegKey + "\"";
             Process p = new Process();
             {
                 try
                 {
                     p.StartInfo.FileName = "regedit.exe";
                     p.StartInfo.UseShellExecute = false;
-                    p = System.Diagnostics.Process.Start("regedit.exe", "/e " + cmd1 + " " + cmd2);
+                    p = System.Diagnostics.Process.Start("regedit.exe", "/e " + quotedSavePath + " " + quotedRegKey);
                     p?.WaitForExit();
                 }
                 finally

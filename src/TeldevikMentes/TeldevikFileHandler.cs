@@ -151,23 +151,23 @@ namespace ralvolor
                     TeldevikLogger.writeLog(LogEnum.INFO, "Legújabb verzió letöltése");
                     client.DownloadFile(@"https://downloads.example/userfiles/file/wmf/szsmentes/TeldevikMentes.exe", Path.ChangeExtension(assembly_exe_location, ".new"));
                     string exe_file_name = System.IO.Path.GetFileName(assembly_exe_location);
-                    string update_batchfile_path_wiothoutext = System.IO.Path.Combine(Path.GetDirectoryName(assembly_exe_location), Path.GetFileNameWithoutExtension(assembly_exe_location));
+                    string update_batchfile_path_withoutext = System.IO.Path.Combine(Path.GetDirectoryName(assembly_exe_location), Path.GetFileNameWithoutExtension(assembly_exe_location));
                     System.Console.WriteLine("A program frissítése szükséges. A program automatikusan bezárul a frissítés alatt...");
 
                     TeldevikTools.countDown("A folyamat hamarosan folytatódik...", 10);
 
-                    using (var outputFile = new StreamWriter(new FileStream(update_batchfile_path_wiothoutext + "Update.bat", FileMode.Create)))
+                    using (var outputFile = new StreamWriter(new FileStream(update_batchfile_path_withoutext + "Update.bat", FileMode.Create)))
                     {
                         outputFile.WriteLine("@ECHO OFF");
                         outputFile.WriteLine("TIMEOUT /t 1 /nobreak > NUL");
                         outputFile.WriteLine("TASKKILL /IM \"{0}\" > NUL", exe_file_name);
-                        outputFile.WriteLine("MOVE \"{0}\" \"{1}\"", update_batchfile_path_wiothoutext + ".new", assembly_exe_location);
+                        outputFile.WriteLine("MOVE \"{0}\" \"{1}\"", update_batchfile_path_withoutext + ".new", assembly_exe_location);
                         outputFile.WriteLine("DEL \"%~f0\" & START \"\" /B \"{0}\"", assembly_exe_location);
 
 
                     }
 
-                    ProcessStartInfo startInfo = new ProcessStartInfo(update_batchfile_path_wiothoutext + "Update.bat")
+                    ProcessStartInfo startInfo = new ProcessStartInfo(update_batchfile_path_withoutext + "Update.bat")
                     {
                         CreateNoWindow = false,
                         UseShellExecute = false,
