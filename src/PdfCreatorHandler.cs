@@ -465,12 +465,11 @@ namespace ralvolor
                 String numberOfPrinterMappings = getNumberOfPrintermappings();
                 String numberIncremented = (Int32.Parse(numberOfPrinterMappings) + 1).ToString();
                 String subKey = $@"SOFTWARE\pdfforge\PDFCreator\Settings\ApplicationSettings\PrinterMappings\{numberOfPrinterMappings}";
-                String printerName = TeldevikEnviroment.PdfCreatorPrinterName;
 
                 RegistryKey regKey = Registry.CurrentUser.CreateSubKey(subKey);
                 if (regKey != null)
                 {
-                    regKey.SetValue("PrinterName", printerName, RegistryValueKind.String);
+                    regKey.SetValue("PrinterName", TeldevikEnviroment.PdfCreatorPrinterName, RegistryValueKind.String);
                     regKey.SetValue("ProfileGuid", TeldevikEnviroment.ConversionProfileUUID, RegistryValueKind.String);
                     regKey.Close();
                 }

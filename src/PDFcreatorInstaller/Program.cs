@@ -144,8 +144,8 @@ namespace ralvolor
                         }
                         else
                         {
-                            TeldevikLogger.writeLog(LogEnum.HIBA, "A PDFcreator telepítő hibát észlelet és a következő hibakóddal lépett ki: " + pro.ExitCode.ToString());
-                            Console.WriteLine("A PDFcreator telepítő hibát észlelet és a következő hibakóddal lépett ki: {0}", pro.ExitCode.ToString());
+                            TeldevikLogger.writeLog(LogEnum.HIBA, "A PDFcreator telepítő hibát észlelet és a következő hibakóddal lépett ki: " + pro.ExitCode);
+                            Console.WriteLine("A PDFcreator telepítő hibát észlelet és a következő hibakóddal lépett ki: {0}", pro.ExitCode);
                         }
                     }
                 }

@@ -100,17 +100,16 @@ namespace ralvolor
                 szssrvXmlDoc.Load(szssrvXmlPath);
                 XmlNode serverParamsNode = szssrvXmlDoc.SelectSingleNode("serverparams").SelectSingleNode("szssrv");
 
-                raimaArchHome = serverParamsNode.Attributes["archivehome"].Value.ToString();
-                raimaDbHome = serverParamsNode.Attributes["dbhome"].Value.ToString();
+                raimaArchHome = serverParamsNode.Attributes["archivehome"].Value;
+                raimaDbHome = serverParamsNode.Attributes["dbhome"].Value;
 
                 dbServiceNodes = szssrvXmlDoc.SelectNodes("//*[@dbstartcheck]");
 
                 string value = "1111111111";
                 dummyXmlPath = Path.Combine(raimaArchHome, szssrvXmlName);
-                foreach (var node in dbServiceNodes)
+                foreach (XmlNode node in dbServiceNodes)
                 {
-                    string nodeName = ((XmlNode)node).Name.ToString();
-                    szssrvXmlDoc.SelectSingleNode("serverparams/databases/" + nodeName).Attributes["dbstartcheck"].Value = value;
+                    szssrvXmlDoc.SelectSingleNode("serverparams/databases/" + node.Name).Attributes["dbstartcheck"].Value = value;
                 }
 
                 SzssrvXmlDoc.Save(dummyXmlPath);
@@ -348,9 +347,7 @@ namespace ralvolor
                 {
                     RegistryKey regkey = registryKey.OpenSubKey(subkey);
 
-                    object value = regkey.GetValue(regAttributeName);
-
-                    string stringValue = value as string;
+                    string stringValue = regkey.GetValue(regAttributeName) as string;
 
                     if (stringValue == searchThisValue)
                     {
